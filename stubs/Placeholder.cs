@@ -1,0 +1,1 @@
+namespace StandIn { public static class Placeholder { } }
