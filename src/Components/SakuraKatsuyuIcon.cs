@@ -10,7 +10,7 @@ namespace SakuraMod.Survivors.Sakura.Components
     //only while the body has that skill. It sits to the left of the bar.
     public class SakuraKatsuyuIcon : MonoBehaviour
     {
-        private HUD hud;
+        protected HUD hud;
         private GameObject icon;
         private SkillIcon skillIcon;
         private Component keyText;
@@ -42,7 +42,7 @@ namespace SakuraMod.Survivors.Sakura.Components
             var source = hud.skillIcons[3];
 
             icon = Object.Instantiate(source.gameObject, source.transform.parent, false);
-            icon.name = "SakuraKatsuyuIcon";
+            icon.name = GetType().Name;
             skillIcon = icon.GetComponent<SkillIcon>();
 
             var le = icon.GetComponent<LayoutElement>() ?? icon.AddComponent<LayoutElement>();
@@ -74,6 +74,17 @@ namespace SakuraMod.Survivors.Sakura.Components
             icon.SetActive(false);
         }
 
+        // What a subclass changes for its own slot: the skill, the key, how many slot steps left of
+        // the bar, and where its placed icon is published.
+        protected virtual GenericSkill GetSkill(GameObject body)
+        {
+            var skat = body.GetComponent<SakuraKatsuyu>();
+            return skat ? skat.Skill : null;
+        }
+        protected virtual string KeyText() => SakuraConfig.KatsuyuKey.Value.MainKey.ToString();
+        protected virtual float Steps => 2f;
+        protected virtual void SetShown(RectTransform rt) => Shown = rt;
+
         private void SetKeyText(string k)
         {
             // The text is written through reflection only when the key changes, not every frame.
@@ -87,8 +98,8 @@ namespace SakuraMod.Survivors.Sakura.Components
         {
             if (!hud) return;
             var body = hud.targetBodyObject;
-            var skat = body ? body.GetComponent<SakuraKatsuyu>() : null;
-            bool ready = skat && skat.Skill;
+            var skat = body ? GetSkill(body) : null;
+            bool ready = skat;
             if (ready && !icon) Build();
             if (!icon) return;
 
@@ -97,12 +108,12 @@ namespace SakuraMod.Survivors.Sakura.Components
 
             if (skillIcon)
             {
-                skillIcon.targetSkill = skat.Skill;
+                skillIcon.targetSkill = skat;
                 skillIcon.targetSkillSlot = SkillSlot.None;
                 skillIcon.playerCharacterMasterController =
                     hud.skillIcons[3] ? hud.skillIcons[3].playerCharacterMasterController : null;
             }
-            SetKeyText(SakuraConfig.KatsuyuKey.Value.MainKey.ToString());
+            SetKeyText(KeyText());
             Place();
         }
 
@@ -121,14 +132,14 @@ namespace SakuraMod.Survivors.Sakura.Components
             rt.localRotation = left.localRotation;
             // The icon goes two slot steps beyond the leftmost icon. With left at x 0 and primary
             // at x 100, it lands at 0 - 2*100 = -200.
-            rt.localPosition = left.localPosition - 2f * (primary.localPosition - left.localPosition);
+            rt.localPosition = left.localPosition - Steps * (primary.localPosition - left.localPosition);
         }
 
         private void LateUpdate()
         {
             // This runs after Update has toggled the icon, so Shown is the placed icon or null
             // while it is hidden.
-            Shown = icon && icon.activeInHierarchy ? (RectTransform)icon.transform : null;
+            SetShown(icon && icon.activeInHierarchy ? (RectTransform)icon.transform : null);
         }
 
         private void OnDestroy()

@@ -1,0 +1,81 @@
+using EntityStates;
+
+namespace SakuraMod.Modules.BaseStates
+{
+    /// <summary>
+    /// A skill lasting TimedBaseDuration (shortened by attack speed) whose cast runs between the start
+    /// and end shares of it: OnCastEnter at the start, OnCastFixedUpdate/OnCastUpdate while it runs,
+    /// OnCastExit at the end. By default the cast starts at once and lasts to the end.
+    /// </summary>
+    public class BaseTimedSkillState : BaseSkillState
+    {
+        public virtual float TimedBaseDuration => 1f;
+        public virtual float TimedBaseCastStartPercentTime => 0f;
+        public virtual float TimedBaseCastEndPercentTime => 1f;
+
+        // Summed tick times drift a little below the exact value; the slack keeps each boundary on its tick.
+        private const float Slack = 1e-4f;
+
+        protected float duration;
+        protected float castStartTime;
+        protected float castEndTime;
+        protected bool hasFired;
+        protected bool isFiring;
+        protected bool hasExited;
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            duration = TimedBaseDuration / attackSpeedStat;
+            castStartTime = TimedBaseCastStartPercentTime * duration;
+            castEndTime = TimedBaseCastEndPercentTime * duration;
+        }
+
+        protected virtual void OnCastEnter() { }
+        protected virtual void OnCastFixedUpdate() { }
+        protected virtual void OnCastUpdate() { }
+        protected virtual void OnCastExit() { }
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            isFiring = false;
+            if (!hasExited && fixedAge + Slack >= castStartTime)
+            {
+                if (!hasFired)
+                {
+                    hasFired = true;
+                    OnCastEnter();
+                }
+                if (fixedAge + Slack < castEndTime)
+                {
+                    isFiring = true;
+                    OnCastFixedUpdate();
+                }
+                else
+                {
+                    hasExited = true;
+                    OnCastExit();
+                }
+            }
+            if (fixedAge + Slack >= duration && isAuthority) outer.SetNextStateToMain();
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            if (isFiring) OnCastUpdate();
+        }
+
+        public override void OnExit()
+        {
+            // An interrupted cast still gets its end.
+            if (hasFired && !hasExited)
+            {
+                hasExited = true;
+                OnCastExit();
+            }
+            base.OnExit();
+        }
+    }
+}

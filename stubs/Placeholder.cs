@@ -1,1 +1,0 @@
-namespace StandIn { public static class Placeholder { } }
