@@ -1,6 +1,6 @@
 // Stand-in for RoR2's CharacterMotor/CharacterDirection and KinematicCharacterController (not the real game): a body is an
 // upright box (capsuleRadius, capsuleHeight, centred on its transform) moved by velocity and rootMotion each FixedUpdate,
-// with gravity, the y = 0 ground plane and the live BoxColliders of the world; fall damage on hard landings.
+// with gravity, the y = 0 ground plane and the live BoxColliders of the world and other living bodies; fall damage on hard landings.
 using EntityStates;
 using KinematicCharacterController;
 using UnityEngine;
@@ -141,8 +141,19 @@ namespace RoR2
                 else if (m == pz) { pos.z += pz; if (velocity.z < 0f) velocity.z = 0f; }
                 else { pos.z -= nz; if (velocity.z > 0f) velocity.z = 0f; }
             }
+            // Living bodies block each other sideways.
+            foreach (CharacterMotor o in StandIn.Engine.FindAll<CharacterMotor>())
+            {
+                if (o == this || !Alive(o) || !Alive(this) || Mathf.Abs(o.transform.position.y - pos.y) >= half + o.capsuleHeight * 0.5f) continue;
+                Vector3 d = pos - o.transform.position;
+                d.y = 0f;
+                float gap = r + o.capsuleRadius - d.magnitude;
+                if (gap > 0f && d.sqrMagnitude > 1e-6f) pos += d.normalized * gap;
+            }
             return floor;
         }
+
+        private static bool Alive(CharacterMotor m) => m.Body && m.Body.healthComponent && m.Body.healthComponent.alive;
 
         private void Land(float fallSpeed)
         {
