@@ -194,12 +194,19 @@ namespace RoR2
 
         public void ResetIgnoredHealthComponents() => ignored.Clear();
 
-        static bool Inside(HitBox box, Vector3 p)
+        // The hurtbox is a world-aligned box of its scale; it overlaps the hitbox when their extents meet on each hitbox axis.
+        static bool Overlaps(HitBox box, HurtBox h)
         {
             var t = box.transform;
-            Vector3 local = Quaternion.Inverse(t.rotation) * (p - t.position);
-            Vector3 half = t.lossyScale * 0.5f;
-            return Mathf.Abs(local.x) <= Mathf.Abs(half.x) && Mathf.Abs(local.y) <= Mathf.Abs(half.y) && Mathf.Abs(local.z) <= Mathf.Abs(half.z);
+            Vector3 local = Quaternion.Inverse(t.rotation) * (h.transform.position - t.position);
+            Vector3 half = t.lossyScale * 0.5f, hurt = h.transform.lossyScale * 0.5f;
+            for (int i = 0; i < 3; i++)
+            {
+                Vector3 axis = t.rotation * (i == 0 ? Vector3.right : i == 1 ? Vector3.up : Vector3.forward);
+                float reach = Mathf.Abs(axis.x * hurt.x) + Mathf.Abs(axis.y * hurt.y) + Mathf.Abs(axis.z * hurt.z);
+                if (Mathf.Abs(local[i]) > Mathf.Abs(half[i]) + reach) return false;
+            }
+            return true;
         }
 
         // Hits each HealthComponent once per instance whose hurtbox lies inside one of the group's boxes; true when something new was hit.
@@ -211,7 +218,7 @@ namespace RoR2
             {
                 var hc = h.healthComponent;
                 if (!hc.alive || ignored.Contains(hc) || !Hits.Allowed(h, teamIndex, attacker, attackerFiltering)) continue;
-                if (!hitBoxGroup.hitBoxes.Any(b => b && b.gameObject.activeInHierarchy && Inside(b, h.transform.position))) continue;
+                if (!hitBoxGroup.hitBoxes.Any(b => b && b.gameObject.activeInHierarchy && Overlaps(b, h))) continue;
                 ignored.Add(hc);
                 any = true;
                 hitResults?.Add(h);

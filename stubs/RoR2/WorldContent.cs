@@ -120,6 +120,7 @@ namespace RoR2
             model.AddComponent<Animator>();
             var group = model.AddComponent<HurtBoxGroup>();
             var hb = Child(model, "HurtBox", Vector3.up * 0.9f).AddComponent<HurtBox>();
+            hb.transform.localScale = new Vector3(1f, 1.8f, 1f);
             hb.healthComponent = hc;
             hb.isBullseye = true;
             hb.hurtBoxGroup = group;
