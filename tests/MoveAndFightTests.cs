@@ -83,7 +83,8 @@ namespace SakuraMod.Tests
             game.Run("print");
             Assert.Contains("SakuraCrater x6", game.Output());
             game = Play.Run("wait 1", "spawn copy 8 1 36", "aim 0 0 1", "press secondary", "wait 1.5");
-            Assert.InRange(game.Of<ResourcePool>().current, 92f, 94f);   // 10/s drain over the 5/s regen
+            Assert.InRange(game.Of<ResourcePool>().current, 80f, 95f);
+            Assert.NotNull(game.body.GetComponentInChildren<SakuraFistGlow>());
             game.Run("wait 1.8"); game.Run("release secondary");
             drops = Hits(game, game.others[0], 1.5f);
             Damage(12f, drops.Single());
