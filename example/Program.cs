@@ -6,10 +6,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx;
 using RiskOfOptions;
 using RoR2;
 using RoR2.UI;
+using SakuraMod.Modules.BaseStates;
 using SakuraMod.Survivors.Sakura.Components;
 using SurvivorFramework.Forms;
 using SurvivorFramework.Mastery;
@@ -125,6 +127,11 @@ namespace Host
                     var slot = body.skillLocator.GetSkill((SkillSlot)Array.IndexOf(Buttons, a[1]));
                     slot.SetBaseSkill(slot.skillFamily.variants[int.Parse(a[2])].skillDef);
                     break;
+                case "state":
+                    // Starts a state of the mod by name on one of her machines (the timed skill template has no skill of its own).
+                    var type = typeof(SakuraMod.SakuraPlugin).Assembly.GetTypes().First(t => t.Name == a[2]);
+                    EntityStateMachine.FindByCustomName(body.gameObject, a[1]).SetNextState((EntityStates.EntityState)Activator.CreateInstance(type));
+                    break;
                 case "print": Print(); break;
                 default: output.WriteLine("unknown command: " + a[0]); break;
             }
@@ -136,7 +143,7 @@ namespace Host
             if (!b) { output.WriteLine("no body"); return; }
             output.WriteLine($"{b.GetDisplayName()} at {N(b.transform.position)} grounded {b.characterMotor.isGrounded} health {N(b.healthComponent.health)}/{N(b.healthComponent.fullHealth)} alive {b.healthComponent.alive}");
             output.WriteLine($"stats: damage {N(b.damage)} armor {N(b.armor)} move {N(b.moveSpeed)} attack speed {N(b.attackSpeed)} regen {N(b.regen)} jumps {b.maxJumpCount} sprinting {b.isSprinting}");
-            output.WriteLine("states: " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => m.customName + "=" + (m.state == null ? "-" : m.state.GetType().Name))));
+            output.WriteLine("states: " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => m.customName + "=" + Describe(m.state))));
             var pool = b.GetComponent<ResourcePool>();
             var seal = b.GetComponent<SakuraSeal>();
             var forms = b.GetComponent<FormController>();
@@ -156,13 +163,23 @@ namespace Host
             foreach (var (label, rt) in new[] { ("katsuyu", SakuraKatsuyuIcon.Shown), ("technique", SakuraTechniqueIcon.Shown) })
                 if (rt) output.WriteLine($"hud {label} icon at x {N(rt.localPosition.x)} key {KeyText(rt)} {rt.GetComponent<SkillIcon>().displayText}");
             foreach (var o in others.Where(o => o))
-                output.WriteLine($"other {o.name} team {o.teamComponent.teamIndex} at {N(o.transform.position)} health {N(o.healthComponent.health)}/{N(o.healthComponent.fullHealth)} state {EntityStateMachine.FindByCustomName(o.gameObject, "Body")?.state?.GetType().Name}");
+                output.WriteLine($"other {o.name} team {o.teamComponent.teamIndex} at {N(o.transform.position)} health {N(o.healthComponent.health)}/{N(o.healthComponent.fullHealth)} state {EntityStateMachine.FindByCustomName(o.gameObject, "Body")?.state?.GetType().Name}"
+                    + string.Concat(o.buffCounts.Where(kv => kv.Value > 0).Select(kv => $" {kv.Key.name}x{kv.Value}")) + (o.stunTimer > 0f ? " stunned" : ""));
             var fx = EffectManager.spawnedEffects.Skip(effectsShown).Select(e => $"{e.name} x{N(e.scale)}").ToList();
             effectsShown = EffectManager.spawnedEffects.Count;
             if (fx.Count > 0) output.WriteLine("effects: " + string.Join(", ", fx));
             var sounds = Util.playedSounds.Skip(soundsShown).ToList();
             soundsShown = Util.playedSounds.Count;
             if (sounds.Count > 0) output.WriteLine("sounds: " + string.Join(", ", sounds));
+        }
+
+        // A timed skill also shows its cast phase.
+        static string Describe(EntityStates.EntityState s)
+        {
+            if (s == null) return "-";
+            if (!(s is BaseTimedSkillState)) return s.GetType().Name;
+            bool Flag(string f) => (bool)typeof(BaseTimedSkillState).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+            return $"{s.GetType().Name} ({(Flag("hasExited") ? "cast ended" : Flag("hasFired") ? "casting" : "before cast")} at {N(s.fixedAge)} s)";
         }
 
         static string KeyText(RectTransform rt)
