@@ -1,6 +1,7 @@
 // Stand-in for RoR2's CharacterMotor/CharacterDirection and KinematicCharacterController (not the real game): a body is an
 // upright box (capsuleRadius, capsuleHeight, centred on its transform) moved by velocity and rootMotion each FixedUpdate,
 // with gravity, the y = 0 ground plane and the live BoxColliders of the world and other living bodies; fall damage on hard landings.
+using System.Collections.Generic;
 using EntityStates;
 using KinematicCharacterController;
 using UnityEngine;
@@ -94,10 +95,12 @@ namespace RoR2
             int steps = Mathf.Max(1, Mathf.CeilToInt(move.magnitude / 0.25f));
             Vector3 pos = transform.position;
             float floor = float.NegativeInfinity;
+            var boxes = StandIn.Engine.FindAll<BoxCollider>();
+            var bodies = StandIn.Engine.FindAll<CharacterMotor>();
             for (int i = 0; i < steps; i++)
             {
                 pos += move / steps;
-                floor = Resolve(ref pos);
+                floor = Resolve(ref pos, boxes, bodies);
             }
 
             bool was = isGrounded;
@@ -111,7 +114,7 @@ namespace RoR2
 
         // Pushes the body box out of the ground and boxes along the smallest axis; returns the height of the surface
         // under the feet (within 2 cm), or -infinity.
-        private float Resolve(ref Vector3 pos)
+        private float Resolve(ref Vector3 pos, List<BoxCollider> boxes, List<CharacterMotor> bodies)
         {
             float half = capsuleHeight * 0.5f, r = capsuleRadius;
             if (pos.y - half < 0f)
@@ -120,7 +123,7 @@ namespace RoR2
                 if (velocity.y < 0f) velocity.y = 0f;
             }
             float floor = pos.y - half <= 0.02f ? 0f : float.NegativeInfinity;
-            foreach (BoxCollider c in StandIn.Engine.FindAll<BoxCollider>())
+            foreach (BoxCollider c in boxes)
             {
                 if (!c.enabled || c.isTrigger || !c.gameObject.activeInHierarchy || c.transform.root.GetComponent<CharacterBody>()) continue;
                 Bounds b = c.bounds;
@@ -142,7 +145,7 @@ namespace RoR2
                 else { pos.z -= nz; if (velocity.z > 0f) velocity.z = 0f; }
             }
             // Living bodies block each other sideways.
-            foreach (CharacterMotor o in StandIn.Engine.FindAll<CharacterMotor>())
+            foreach (CharacterMotor o in bodies)
             {
                 if (o == this || !Alive(o) || !Alive(this) || Mathf.Abs(o.transform.position.y - pos.y) >= half + o.capsuleHeight * 0.5f) continue;
                 Vector3 d = pos - o.transform.position;
