@@ -209,7 +209,7 @@ namespace SakuraMod.Survivors.Sakura.Components
             }
         }
 
-        private bool UiFree()
+        internal bool UiFree()
         {
             var user = LocalUserManager.GetFirstLocalUser();
             if (user == null || user.isUIFocused ||

@@ -41,15 +41,9 @@ namespace SakuraMod.Survivors.Sakura.Components
         }
 
         /// <summary>
-        /// V is only read while this body is the local user's, the UI has no focus and the game is not paused.
+        /// V is read as the seal reads its key: only while this body is the local user's, the UI has no focus and the game is not paused.
         /// </summary>
-        bool KeyDown()
-        {
-            var user = LocalUserManager.GetFirstLocalUser();
-            if (user == null || user.isUIFocused
-                || (user.cachedBody && user.cachedBody != body) || PauseManager.isPaused) return false;
-            return Input.GetKeyDown(SakuraConfig.TechniqueKey.Value.MainKey);
-        }
+        bool KeyDown() => seal && seal.UiFree() && Input.GetKeyDown(SakuraConfig.TechniqueKey.Value.MainKey);
 
         void Update()
         {
