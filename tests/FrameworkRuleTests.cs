@@ -43,8 +43,11 @@ namespace SakuraMod.Tests
             Assert.Equal("SakuraChakraFist", slot.skillDef.skillName);
             game.Run("key F down"); game.Run("wait 0.6"); game.Run("key F up"); game.Run("wait 0.1");
             Assert.Equal("SakuraSealFist", slot.skillDef.skillName);
+            game.Run("wait 1"); game.Run("key V down"); game.Run("wait 0.1"); game.Run("key V up");
             game.Run("key F down"); game.Run("wait 0.1"); game.Run("key F up"); game.Run("wait 0.1");
             Assert.Equal("SakuraChakraFist", slot.skillDef.skillName);
+            // the slot counts down the sealed fist's 10 s, not the base fist's 6 s
+            Assert.InRange(slot.cooldownRemaining, 9.5f, 10f);
         }
     }
 }

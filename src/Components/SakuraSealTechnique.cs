@@ -62,9 +62,9 @@ namespace SakuraMod.Survivors.Sakura.Components
                 if (def && skill.skillDef != def) skill.SetBaseSkill(def);
                 bool ready = cooldown <= 0f;
                 skill.stock = ready ? 1 : 0;
-                // The slot shows progress as elapsed time against the shown fist's cooldown. With 4
-                // s left of 6, the stopwatch reads 2.
-                skill.rechargeStopwatch = ready ? 0f : Mathf.Clamp(full - cooldown, 0f, full);
+                // The shown fist's cooldown less the stopwatch is the time left. With 4 s left of 6,
+                // the stopwatch reads 2; with 8 s left of the sealed fist once the seal closes, -2.
+                skill.rechargeStopwatch = ready ? 0f : full - cooldown;
             }
 
             // The cast needs the key, an empty cooldown and a Body machine that accepts a
