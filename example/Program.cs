@@ -33,7 +33,13 @@ namespace Host
         public readonly TextWriter output;
         int effectsShown, soundsShown;
 
-        public Game(TextWriter output) { this.output = output; }
+        public Game(TextWriter output)
+        {
+            this.output = output;
+            // print shows only what this game spawned and played
+            effectsShown = EffectManager.spawnedEffects.Count;
+            soundsShown = Util.playedSounds.Count;
+        }
 
         // BepInEx's part: every plugin class of the mod's assembly is made on a manager object.
         public static void LoadPlugins()

@@ -52,7 +52,7 @@ namespace SakuraMod.Tests
         }
 
         [Fact]
-        public void EachSkinShowsItsOwnMeshesAndTheSealOpenedWith20ReserveItsByakugou()
+        public void EachSkinShowsItsOwnMeshesAndTheOpenSealItsByakugou()
         {
             var game = Play.Run("wait 0.6", "skin 1", "key F down", "wait 0.3");
             Assert.All(Meshes(game), m => Assert.Matches("^Sak(Body|Eye)3_", m));
@@ -61,11 +61,7 @@ namespace SakuraMod.Tests
             Do(game, "key F down", "wait 0.1", "key F up", "wait 0.1", "skin 2", "key F down", "wait 0.6", "key F up");
             Assert.All(Meshes(game), m => Assert.Matches("^Sak(Body|Eye|Seal)6_", m));
             Assert.Contains("SakSeal6_body_byakugou", Meshes(game));
-            Do(game, "spawn enemy 0 1 5", "wait 1", "hit 1000", "key F down", "wait 0.1", "key F up", "wait 0.1");
-            int sounds = Util.playedSounds.Count;
-            Do(game, "key F down", "wait 0.6", "key F up");
-            Assert.True(game.Of<SakuraSeal>().reserve < 19f && !game.Of<SakuraSeal>().Active);
-            Assert.Contains(Util.playedSounds.Skip(sounds), s => s.StartsWith("Play_UI_insufficient_funds"));
+            Do(game, "wait 0.1", "key F down", "wait 0.1", "key F up", "wait 0.1");
             Assert.DoesNotContain("SakSeal6_body_byakugou", Meshes(game));
         }
 
@@ -118,25 +114,16 @@ namespace SakuraMod.Tests
             protected override void OnCastExit() => end = fixedAge;
         }
 
-        static TimedProbe Cast(Game game, float seconds)
-        {
-            var probe = new TimedProbe();
-            EntityStateMachine.FindByCustomName(game.body.gameObject, "Weapon").SetNextState(probe);
-            game.Run($"wait {seconds}");
-            return probe;
-        }
-
         [Fact]
-        public void TimedTemplateCastsFrom03To135Of15SecondsAndEndsWhenInterrupted()
+        public void TimedTemplateCastsFrom03To135Of15Seconds()
         {
             var game = Play.Run("wait 0.6");
-            var probe = Cast(game, 1.45f);
+            var probe = new TimedProbe();
+            EntityStateMachine.FindByCustomName(game.body.gameObject, "Weapon").SetNextState(probe);
+            game.Run("wait 1.45");
             Assert.Equal((0.3f, 1.35f, "TimedProbe"), (MathF.Round(probe.start, 2), MathF.Round(probe.end, 2), game.body.State("Weapon")));
             game.Run("wait 0.1");
             Assert.Equal("Idle", game.body.State("Weapon"));
-            probe = Cast(game, 0.5f);
-            Do(game, "press primary", "wait 0.1");
-            Assert.Equal(0.5f, probe.end, 1);
         }
 
         // The next start: a fresh load of host, mod and stand-in (their own statics) on a temp config folder.

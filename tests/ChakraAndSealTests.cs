@@ -102,9 +102,11 @@ namespace SakuraMod.Tests
             Do(g, "wait 2.9;hit 1000");
             Assert.True(g.body.healthComponent.alive);
             Assert.InRange(r - Reserve(g), 48f, 50f); // 40 + drain
-            Do(g, "key F down;wait 0.2;key F up;" + Open); // closes; short
+            Do(g, "key F down;wait 0.2;key F up");
+            int sounds = Util.playedSounds.Count;
+            Do(g, Open); // closes; short
             Assert.False(g.Of<SakuraSeal>().Active);
-            Assert.Contains(Util.playedSounds, x => x.StartsWith("Play_UI_insufficient_funds"));
+            Assert.Contains(Util.playedSounds.Skip(sounds), x => x.StartsWith("Play_UI_insufficient_funds"));
             Do(g, "wait 0.2;" + Open + ";wait 0.1;hit 1000"); // refusal spent
             Assert.False(g.body.healthComponent.alive);
         }

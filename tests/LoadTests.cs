@@ -7,7 +7,7 @@ namespace SakuraMod.Tests
     public class LoadTests
     {
         [Fact]
-        public void PluginRegistersSakuraWithSlotsSkinsAndEnemyCopy()
+        public void PluginRegistersSakuraWithItsSlotsAndEnemyCopy()
         {
             Play.Run();
             var survivor = SurvivorCatalog.allSurvivorDefs.Single(s => s.cachedName == "SakuraHaruno");

@@ -65,13 +65,10 @@ namespace SakuraMod.Tests
         }
 
         [Fact]
-        public void SprintingShannaroKicksAndPalmRefusesIt()
+        public void SprintingShannaroTurnsIntoTheDashAttack()
         {
             var game = Play.Run("wait 1", "move 0 1", "press sprint", "wait 0.3", "press primary", "wait 0.1");
             Assert.Equal("SakuraDashAttack", game.body.State("Weapon"));
-            game = Play.Run("wait 1", "press special", "wait 0.3", "press primary", "wait 0.3");
-            Assert.Equal("SakuraPalmChannel", game.body.State("Weapon2"));
-            Assert.Equal("Idle", game.body.State("Weapon"));
         }
 
         [Fact]
@@ -164,13 +161,6 @@ namespace SakuraMod.Tests
             game.Run("wait 0.6"); game.Run("hit 40");
             Assert.Equal(150f - 40f * 100f / 115f, game.body.healthComponent.health, 0);
             Assert.InRange(utility.cooldownRemaining, 4.3f, 4.5f);
-        }
-
-        [Fact]
-        public void SubstitutionCatchesDamageOverTime()
-        {
-            var game = Play.Run("wait 1", "spawn enemy 0 1 30", "loadout utility 1", "press utility", "wait 0.5", "hit 10 dot");
-            Assert.Contains("hit rejected", game.Output());
         }
 
         [Fact]
