@@ -1,4 +1,3 @@
-using System;
 using R2API;
 using RoR2;
 using SakuraMod.Modules;
@@ -22,15 +21,11 @@ namespace SakuraMod.Survivors.Sakura.Components
             if (!fxDot || Crater) return;
             dot = fxDot;
             glow = glowMat ? glowMat : fxDot;
-            try
-            {
-                Crater = BuildCrater("SakuraCrater", new Color(0.7f, 0.6f, 0.5f), new Color(1f, 0.9f, 0.75f));
-                CraterPink = BuildCrater("SakuraCraterPink", SakuraSeal.SealPink, new Color(1f, 0.8f, 0.92f));
-                Heal = BuildHeal();
-                Fissure = BuildFissure();
-                SealBurst = BuildSealBurst();
-            }
-            catch (Exception e) { Log.Warning("Sakura fx: " + e.Message); }
+            Crater = BuildCrater("SakuraCrater", new Color(0.7f, 0.6f, 0.5f), new Color(1f, 0.9f, 0.75f));
+            CraterPink = BuildCrater("SakuraCraterPink", SakuraSeal.SealPink, new Color(1f, 0.8f, 0.92f));
+            Heal = BuildHeal();
+            Fissure = BuildFissure();
+            SealBurst = BuildSealBurst();
         }
 
         // A dust ring and a crack on the ground, a flash that keeps its size. Spawned at the blast

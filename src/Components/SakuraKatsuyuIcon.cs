@@ -130,8 +130,8 @@ namespace SakuraMod.Survivors.Sakura.Components
             rt.sizeDelta = left.sizeDelta;
             rt.localScale = left.localScale;
             rt.localRotation = left.localRotation;
-            // The icon goes two slot steps beyond the leftmost icon. With left at x 0 and primary
-            // at x 100, it lands at 0 - 2*100 = -200.
+            // The icon goes Steps slot steps beyond the leftmost icon. With left at x 0 and primary
+            // at x 100, Katsuyu's two steps land at 0 - 2*100 = -200, the technique's one at -100.
             rt.localPosition = left.localPosition - Steps * (primary.localPosition - left.localPosition);
         }
 

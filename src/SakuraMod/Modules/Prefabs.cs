@@ -32,8 +32,6 @@ namespace SakuraMod.Modules
         {
             foreach (EntityStateMachine machine in bodyPrefab.GetComponents<EntityStateMachine>())
                 Object.DestroyImmediate(machine);
-            NetworkStateMachine networkMachine = bodyPrefab.GetComponent<NetworkStateMachine>();
-            if (networkMachine) networkMachine.stateMachines = Array.Empty<EntityStateMachine>();
             CharacterDeathBehavior deathBehavior = bodyPrefab.GetComponent<CharacterDeathBehavior>();
             if (deathBehavior) deathBehavior.idleStateMachine = Array.Empty<EntityStateMachine>();
         }
@@ -62,8 +60,6 @@ namespace SakuraMod.Modules
             machine.customName = machineName;
             machine.mainStateType = new SerializableEntityStateType(mainStateType);
             machine.initialStateType = new SerializableEntityStateType(initialStateType);
-            NetworkStateMachine networkMachine = bodyPrefab.GetComponent<NetworkStateMachine>();
-            if (networkMachine) networkMachine.stateMachines = Append(networkMachine.stateMachines, machine);
             return machine;
         }
 

@@ -16,10 +16,10 @@ namespace SakuraMod.Modules
         }
 
         // A new skill with its own family, set as the SkillLocator's slot.
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, SkillSlot skillSlot, bool hidden = false)
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, SkillSlot skillSlot)
         {
             SkillLocator locator = bodyPrefab.GetComponent<SkillLocator>();
-            GenericSkill skill = CreateGenericSkillWithSkillFamily(bodyPrefab, skillSlot.ToString(), hidden);
+            GenericSkill skill = CreateGenericSkillWithSkillFamily(bodyPrefab, skillSlot.ToString(), false);
             switch (skillSlot)
             {
                 case SkillSlot.Primary: locator.primary = skill; break;
@@ -31,7 +31,7 @@ namespace SakuraMod.Modules
         }
 
         // A skill named familyName with its own (empty) family.
-        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, string familyName, bool hidden = false)
+        public static GenericSkill CreateGenericSkillWithSkillFamily(GameObject bodyPrefab, string familyName, bool hidden)
         {
             GenericSkill skill = bodyPrefab.AddComponent<GenericSkill>();
             skill.skillName = familyName;
@@ -53,9 +53,9 @@ namespace SakuraMod.Modules
             skillDef.skillName = skillDefInfo.skillName;
             skillDef.skillNameToken = skillDefInfo.skillNameToken;
             skillDef.skillDescriptionToken = skillDefInfo.skillDescriptionToken;
-            skillDef.keywordTokens = skillDefInfo.keywordTokens;
             skillDef.icon = skillDefInfo.skillIcon;
-            skillDef.activationState = skillDefInfo.activationState;            skillDef.activationStateMachineName = skillDefInfo.activationStateMachineName;
+            skillDef.activationState = skillDefInfo.activationState;
+            skillDef.activationStateMachineName = skillDefInfo.activationStateMachineName;
             skillDef.interruptPriority = skillDefInfo.interruptPriority;
             skillDef.baseRechargeInterval = skillDefInfo.baseRechargeInterval;
             skillDef.baseMaxStock = skillDefInfo.baseMaxStock;
@@ -93,7 +93,6 @@ namespace SakuraMod.Modules
         public string skillName;
         public string skillNameToken;
         public string skillDescriptionToken;
-        public string[] keywordTokens = new string[0];
         public Sprite skillIcon;
 
         public SerializableEntityStateType activationState;
@@ -130,7 +129,6 @@ namespace SakuraMod.Modules
             requiredStock = 0;
             stockToConsume = 0;
             cancelSprintingOnActivation = !agile;
-            if (agile) keywordTokens = new string[] { "KEYWORD_AGILE" };
         }
     }
 }

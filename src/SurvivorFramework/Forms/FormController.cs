@@ -36,7 +36,7 @@ namespace SurvivorFramework.Forms
 
         public void Request(int index)
         {
-            if (index < 0 || index >= forms.Count || index == ActiveForm) return;
+            if (index == ActiveForm) return;
             int from = ActiveForm;
             ActiveForm = index;
             if (body && NetworkServer.active)
@@ -52,9 +52,8 @@ namespace SurvivorFramework.Forms
         private static void AddStats(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
             FormController fc = sender ? sender.GetComponent<FormController>() : null;
-            if (!fc || fc.ActiveForm >= fc.forms.Count) return;
-            int first = fc.mode == FormMode.Stack ? 0 : fc.ActiveForm;
-            for (int i = first; i <= fc.ActiveForm; i++)
+            if (!fc) return;
+            for (int i = 0; i <= fc.ActiveForm; i++)
             {
                 FormDef f = fc.forms[i];
                 if (f.damage != null) args.damageMultAdd += f.damage();

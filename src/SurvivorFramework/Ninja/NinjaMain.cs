@@ -55,7 +55,6 @@ namespace SurvivorFramework.Ninja
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (inputBank && inputBank.jump.justPressed) jumpPressed = true;
             bool pressed = jumpPressed;
             jumpPressed = false;
             if (!isAuthority || !characterMotor || !characterBody) return;

@@ -55,7 +55,7 @@ namespace SurvivorFramework.Ninja
             var ml = GetComponent<ModelLocator>();
             Transform model = ml && ml.modelTransform ? ml.modelTransform : transform;
             head = Find(model, headBone);
-            soles = new[] { Sole(model, solePrefixL, footL, toeL), Sole(model, solePrefixR, footR, toeR) };
+            soles = new[] { Sole(model, solePrefixL), Sole(model, solePrefixR) };
             Transform[] feet = { Find(model, footL), Find(model, footR) };
             glows = new GameObject[2];
             for (int i = 0; i < 2; i++)
@@ -69,23 +69,13 @@ namespace SurvivorFramework.Ninja
             }
         }
 
-        // Bones matching the prefixes; with no prefixes, the foot and toe bones.
-        private static List<Transform> Sole(Transform model, string[] prefixes, string foot, string toe)
+        // Bones matching the prefixes.
+        private static List<Transform> Sole(Transform model, string[] prefixes)
         {
             var list = new List<Transform>();
-            if (prefixes != null && prefixes.Length > 0)
-            {
-                foreach (var t in model.GetComponentsInChildren<Transform>(true))
-                    foreach (string p in prefixes)
-                        if (!string.IsNullOrEmpty(p) && t.name.StartsWith(p)) { list.Add(t); break; }
-            }
-            else
-            {
-                var f = Find(model, foot);
-                var t = Find(model, toe);
-                if (f) list.Add(f);
-                if (t) list.Add(t);
-            }
+            foreach (var t in model.GetComponentsInChildren<Transform>(true))
+                foreach (string p in prefixes)
+                    if (!string.IsNullOrEmpty(p) && t.name.StartsWith(p)) { list.Add(t); break; }
             return list;
         }
 

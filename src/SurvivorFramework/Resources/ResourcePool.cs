@@ -9,8 +9,6 @@ namespace SurvivorFramework.Resources
         public static float defaultMax = 100f;
         public static float defaultRegen = 5f;     //per second
 
-        public float max = defaultMax;
-        // The part of max that can fill; the HUD shows the rest as locked.
         public float usableMax = defaultMax;
         public float regen = defaultRegen;
         public float current = defaultMax;

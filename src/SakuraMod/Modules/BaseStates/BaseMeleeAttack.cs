@@ -34,7 +34,6 @@ namespace SakuraMod.Modules.BaseStates
 
         protected string muzzleString = "SwingCenter";
         protected string playbackRateParam = "Slash.playbackRate";
-        protected GameObject hitEffectPrefab;
 
         public float duration;
         public float stopwatch;
@@ -62,7 +61,6 @@ namespace SakuraMod.Modules.BaseStates
                 teamIndex = GetTeam(),
                 damage = damageCoefficient * damageStat,
                 procCoefficient = procCoefficient,
-                hitEffectPrefab = hitEffectPrefab,
                 forceVector = bonusForce,
                 pushAwayForce = pushForce,
                 hitBoxGroup = FindGroup(),

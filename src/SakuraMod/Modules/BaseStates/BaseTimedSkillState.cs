@@ -4,7 +4,7 @@ namespace SakuraMod.Modules.BaseStates
 {
     /// <summary>
     /// A skill lasting TimedBaseDuration (shortened by attack speed) whose cast runs between the start
-    /// and end shares of it: OnCastEnter at the start, OnCastFixedUpdate/OnCastUpdate while it runs,
+    /// and end shares of it: OnCastEnter at the start, OnCastFixedUpdate while it runs,
     /// OnCastExit at the end. By default the cast starts at once and lasts to the end.
     /// </summary>
     public class BaseTimedSkillState : BaseSkillState
@@ -20,7 +20,6 @@ namespace SakuraMod.Modules.BaseStates
         protected float castStartTime;
         protected float castEndTime;
         protected bool hasFired;
-        protected bool isFiring;
         protected bool hasExited;
 
         public override void OnEnter()
@@ -33,13 +32,11 @@ namespace SakuraMod.Modules.BaseStates
 
         protected virtual void OnCastEnter() { }
         protected virtual void OnCastFixedUpdate() { }
-        protected virtual void OnCastUpdate() { }
         protected virtual void OnCastExit() { }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            isFiring = false;
             if (!hasExited && fixedAge + Slack >= castStartTime)
             {
                 if (!hasFired)
@@ -47,11 +44,7 @@ namespace SakuraMod.Modules.BaseStates
                     hasFired = true;
                     OnCastEnter();
                 }
-                if (fixedAge + Slack < castEndTime)
-                {
-                    isFiring = true;
-                    OnCastFixedUpdate();
-                }
+                if (fixedAge + Slack < castEndTime) OnCastFixedUpdate();
                 else
                 {
                     hasExited = true;
@@ -59,23 +52,6 @@ namespace SakuraMod.Modules.BaseStates
                 }
             }
             if (fixedAge + Slack >= duration && isAuthority) outer.SetNextStateToMain();
-        }
-
-        public override void Update()
-        {
-            base.Update();
-            if (isFiring) OnCastUpdate();
-        }
-
-        public override void OnExit()
-        {
-            // An interrupted cast still gets its end.
-            if (hasFired && !hasExited)
-            {
-                hasExited = true;
-                OnCastExit();
-            }
-            base.OnExit();
         }
     }
 }
