@@ -11,7 +11,6 @@ namespace RiskOfOptions
         public static readonly List<BaseOption> Options = new List<BaseOption>();
         public static string ModDescription;
         public static void AddOption(BaseOption option) => Options.Add(option);
-        public static void SetModDescription(string description) => ModDescription = description;
     }
 }
 
@@ -20,8 +19,7 @@ namespace RiskOfOptions.OptionConfigs
     public partial class BaseOptionConfig { public bool restartRequired; }
     public partial class CheckBoxConfig : BaseOptionConfig { }
     public partial class KeyBindConfig : BaseOptionConfig { }
-    public partial class SliderConfig : BaseOptionConfig { public float min = 0f, max = 100f; public string formatString = "{0:0}%"; }
-    public partial class StepSliderConfig : BaseOptionConfig { public float min = 0f, max = 100f, increment = 1f; }
+    public partial class SliderConfig : BaseOptionConfig { public float min = 0f, max = 100f; }
 }
 
 namespace RiskOfOptions.Options
@@ -53,10 +51,5 @@ namespace RiskOfOptions.Options
     {
         public SliderOption(ConfigEntry<float> configEntry) : this(configEntry, new SliderConfig()) { }
         public SliderOption(ConfigEntry<float> configEntry, SliderConfig config) : base("slider", configEntry, config) { }
-    }
-
-    public partial class StepSliderOption : BaseOption
-    {
-        public StepSliderOption(ConfigEntry<float> configEntry, StepSliderConfig config) : base("stepslider", configEntry, config) { }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for RoR2's skills (not the real game): SkillDef, SteppedSkillDef, SkillFamily, GenericSkill (stock and
 // recharge), SkillLocator and SkillSlot.
 using System;
-using System.Collections.Generic;
 using EntityStates;
 using RoR2.Skills;
 using UnityEngine;
@@ -12,15 +11,6 @@ namespace RoR2
 
     public partial class GenericSkill : MonoBehaviour
     {
-        public enum SkillOverridePriority { Default, Loadout, Upgrade, Contextual, Replacement, Network }
-
-        private struct Override
-        {
-            public object source;
-            public SkillDef def;
-            public SkillOverridePriority priority;
-        }
-
         public string skillName;
         public SkillFamily _skillFamily;
         public bool hideInCharacterSelect;
@@ -28,7 +18,6 @@ namespace RoR2
         public float rechargeStopwatch;
         private CharacterBody body;
         private EntityStateMachine machine;
-        private List<Override> overrides = new List<Override>();
         private bool assigned;
 
         public SkillFamily skillFamily { get => _skillFamily; set => _skillFamily = value; }
@@ -57,7 +46,6 @@ namespace RoR2
         private void Awake()
         {
             // Fresh per instance: nothing assigned on a prefab is shared with its copies.
-            overrides = new List<Override>();
             skillDef = null;
             skillInstanceData = null;
             machine = null;
@@ -79,26 +67,9 @@ namespace RoR2
             Recalculate();
         }
 
-        public void SetSkillOverride(object source, SkillDef def, SkillOverridePriority priority)
-        {
-            if (overrides.Exists(o => o.source == source && o.def == def && o.priority == priority)) return;
-            overrides.Add(new Override { source = source, def = def, priority = priority });
-            Recalculate();
-        }
-
-        public void UnsetSkillOverride(object source, SkillDef def, SkillOverridePriority priority)
-        {
-            overrides.RemoveAll(o => o.source == source && o.def == def && o.priority == priority);
-            Recalculate();
-        }
-
-        // The latest override of the highest priority wins; without one the base skill is used.
         private void Recalculate()
         {
             SkillDef want = baseSkill;
-            int best = -1;
-            foreach (Override o in overrides)
-                if ((int)o.priority >= best) { best = (int)o.priority; want = o.def; }
             if (want == skillDef && assigned) return;
             if (skillDef) skillDef.OnUnassigned(this);
             skillDef = want;
@@ -113,8 +84,7 @@ namespace RoR2
         public void RunRecharge(float dt)
         {
             if (stock >= maxStock) return;
-            EntityState s = stateMachine ? stateMachine.state : null;
-            if (!skillDef.beginSkillCooldownOnSkillEnd || s == null || s.GetType() != skillDef.activationState.stateType) rechargeStopwatch += dt;
+            rechargeStopwatch += dt;
             if (rechargeStopwatch < finalRechargeInterval) return;
             stock = Mathf.Min(maxStock, stock + skillDef.GetRechargeStock(this));
             rechargeStopwatch = stock >= maxStock ? 0f : Mathf.Max(0f, rechargeStopwatch - finalRechargeInterval);
@@ -129,9 +99,6 @@ namespace RoR2
             skillDef.OnExecute(this);
             return true;
         }
-
-        public void DeductStock(int count) => stock = Mathf.Max(0, stock - count);
-        public void AddOneStock() => stock = Mathf.Min(maxStock, stock + 1);
     }
 
     public partial class SkillLocator : MonoBehaviour
@@ -146,8 +113,6 @@ namespace RoR2
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
 
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
-
         public GenericSkill GetSkill(SkillSlot slot)
         {
             switch (slot)
@@ -158,23 +123,6 @@ namespace RoR2
                 case SkillSlot.Special: return special;
             }
             return null;
-        }
-
-        public GenericSkill FindSkill(string skillName)
-        {
-            foreach (GenericSkill s in allSkills)
-                if (s.skillName == skillName) return s;
-            return null;
-        }
-
-        public SkillSlot FindSkillSlot(GenericSkill skill)
-        {
-            if (!skill) return SkillSlot.None;
-            if (skill == primary) return SkillSlot.Primary;
-            if (skill == secondary) return SkillSlot.Secondary;
-            if (skill == utility) return SkillSlot.Utility;
-            if (skill == special) return SkillSlot.Special;
-            return SkillSlot.None;
         }
     }
 }
@@ -193,7 +141,7 @@ namespace RoR2.Skills
         public InterruptPriority interruptPriority = InterruptPriority.Skill;
         public float baseRechargeInterval = 1f;
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
-        public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd;
+        public bool fullRestockOnAssign = true, dontAllowPastMaxStocks;
         public bool isCombatSkill = true, canceledFromSprinting, cancelSprintingOnActivation = true, forceSprintDuringState;
         public bool mustKeyPress, autoHandleLuminousShot = true, attackSpeedBuffsRestockSpeed, hideStockCount;
 
@@ -224,7 +172,6 @@ namespace RoR2.Skills
             if (skillSlot.stateMachine) skillSlot.stateMachine.SetInterruptState(InstantiateNextState(skillSlot), interruptPriority);
             if (cancelSprintingOnActivation && skillSlot.characterBody) skillSlot.characterBody.isSprinting = false;
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse) skillSlot.rechargeStopwatch = 0f;
         }
 
         public virtual void OnFixedUpdate(GenericSkill skillSlot, float deltaTime)

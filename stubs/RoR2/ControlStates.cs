@@ -59,9 +59,6 @@ namespace EntityStates
         }
 
         // The stand-in Animator has no clip lengths: a clip counts as 1 s, so the rate is 1 / duration.
-        public void PlayAnimation(string layerName, string animationStateName) => Play(layerName, animationStateName, null, 0f, 0f);
-        public void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration, float transitionDuration = 0f)
-            => Play(layerName, animationStateName, playbackRateParam, duration, transitionDuration);
         public void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration) => Play(layerName, animationStateName, null, 0f, crossfadeDuration);
         public void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration)
             => Play(layerName, animationStateName, playbackRateParam, duration, crossfadeDuration);
@@ -98,48 +95,11 @@ namespace EntityStates
         public bool RollCrit() => critStat > 0f && Random.value * 100f < critStat;
 
         public TeamIndex GetTeam() => teamComponent ? teamComponent.teamIndex : TeamIndex.None;
-
-        public void StartAimMode(float duration = 2f, bool snap = false) => StartAimMode(GetAimRay(), duration, snap);
-
-        public void StartAimMode(Ray aimRay, float duration = 2f, bool snap = false)
-        {
-            if (characterDirection) characterDirection.forward = aimRay.direction;
-            if (characterBody) characterBody.SetAimTimer(duration);
-        }
-
-        public void SmallHop(CharacterMotor motor, float hopVelocity)
-        {
-            if (!motor) return;
-            motor.Motor.ForceUnground(0.1f);
-            motor.velocity = new Vector3(motor.velocity.x, Mathf.Max(motor.velocity.y, hopVelocity), motor.velocity.z);
-        }
-
-        public HitBoxGroup FindHitBoxGroup(string groupName)
-        {
-            Transform t = GetModelTransform();
-            if (!t) return null;
-            foreach (HitBoxGroup g in t.GetComponents<HitBoxGroup>())
-                if (g.groupName == groupName) return g;
-            return null;
-        }
     }
 
     public partial class BaseSkillState : BaseState, ISkillState
     {
         public GenericSkill activatorSkillSlot { get; set; }
-
-        public bool IsKeyDownAuthority()
-        {
-            if (!inputBank || !skillLocator) return false;
-            switch (skillLocator.FindSkillSlot(activatorSkillSlot))
-            {
-                case SkillSlot.Primary: return inputBank.skill1.down;
-                case SkillSlot.Secondary: return inputBank.skill2.down;
-                case SkillSlot.Utility: return inputBank.skill3.down;
-                case SkillSlot.Special: return inputBank.skill4.down;
-            }
-            return false;
-        }
     }
 
     // The Body machine's main state: inputs to movement, sprint, jumps and the four skill slots.

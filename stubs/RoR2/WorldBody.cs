@@ -17,26 +17,23 @@ namespace RoR2
         }
 
         public static event Action<CharacterBody> onBodyStartGlobal;
-        static readonly List<CharacterBody> instancesList = new List<CharacterBody>();
-        public static IReadOnlyList<CharacterBody> readOnlyInstancesList => instancesList;
 
         public string baseNameToken, subtitleNameToken;
         public Texture portraitIcon;
         public Color bodyColor = Color.clear;
         public GameObject _defaultCrosshairPrefab, preferredPodPrefab;
         public GameObject defaultCrosshairPrefab { get => _defaultCrosshairPrefab; set => _defaultCrosshairPrefab = value; }
-        public bool isChampion, autoCalculateLevelStats;
+        public bool autoCalculateLevelStats;
         public BodyFlags bodyFlags;
         public Transform aimOriginTransform;
         public SerializableEntityStateType preferredInitialStateType;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f;
-        public float baseMoveSpeed = 7f, levelMoveSpeed, baseAcceleration = 80f, baseJumpPower = 15f, levelJumpPower;
-        public float baseDamage = 12f, levelDamage = 2.4f, baseAttackSpeed = 1f, levelAttackSpeed, baseCrit = 1f, levelCrit;
-        public float baseArmor, levelArmor, sprintingSpeedMultiplier = 1.45f;
+        public float baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 15f;
+        public float baseDamage = 12f, levelDamage = 2.4f, baseAttackSpeed = 1f, baseCrit = 1f;
+        public float baseArmor, sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
         public float radius = 0.5f;
         public uint skinIndex;
-        public float level = 1f;
 
         public CharacterMaster master;
         public bool isSprinting;
@@ -82,23 +79,6 @@ namespace RoR2
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
         public void SetAimTimer(float duration) => aimTimer = duration;
-        public void MarkAllStatsDirty() => statsDirty = true;
-
-        public void PerformAutoCalculateLevelStats()
-        {
-            levelMaxHealth = Mathf.Round(baseMaxHealth * 0.3f);
-            levelRegen = baseRegen * 0.2f;
-            levelDamage = baseDamage * 0.2f;
-            levelMoveSpeed = levelJumpPower = levelAttackSpeed = levelCrit = levelArmor = 0f;
-        }
-
-        void Awake()
-        {
-            if (autoCalculateLevelStats) PerformAutoCalculateLevelStats();
-        }
-
-        void OnEnable() => instancesList.Add(this);
-        void OnDisable() => instancesList.Remove(this);
 
         void Start()
         {
@@ -107,24 +87,23 @@ namespace RoR2
             onBodyStartGlobal?.Invoke(this);
         }
 
-        // Base + level growth, then the RecalculateStatsAPI adds, as R2API applies them.
+        // Base, then the RecalculateStatsAPI adds, as R2API applies them.
         public void RecalculateStats()
         {
             statsDirty = false;
-            float lv = level - 1f;
             var a = new RecalculateStatsAPI.StatHookEventArgs();
             RecalculateStatsAPI.Raise(this, a);
             float oldMax = maxHealth;
-            maxHealth = (baseMaxHealth + levelMaxHealth * lv + a.baseHealthAdd + a.levelHealthAdd * lv) * (1f + a.healthMultAdd);
-            regen = (baseRegen + levelRegen * lv + a.baseRegenAdd + a.levelRegenAdd * lv) * (1f + a.regenMultAdd);
-            moveSpeed = (baseMoveSpeed + levelMoveSpeed * lv + a.baseMoveSpeedAdd) * (1f + a.moveSpeedMultAdd) / (1f + a.moveSpeedReductionMultAdd);
+            maxHealth = (baseMaxHealth + a.baseHealthAdd) * (1f + a.healthMultAdd);
+            regen = (baseRegen + a.baseRegenAdd) * (1f + a.regenMultAdd);
+            moveSpeed = (baseMoveSpeed + a.baseMoveSpeedAdd) * (1f + a.moveSpeedMultAdd) / (1f + a.moveSpeedReductionMultAdd);
             acceleration = baseAcceleration * moveSpeed / Mathf.Max(0.01f, baseMoveSpeed);
-            jumpPower = (baseJumpPower + levelJumpPower * lv + a.baseJumpPowerAdd) * (1f + a.jumpPowerMultAdd);
+            jumpPower = (baseJumpPower + a.baseJumpPowerAdd) * (1f + a.jumpPowerMultAdd);
             maxJumpCount = baseJumpCount + a.jumpCountAdd;
-            damage = (baseDamage + levelDamage * lv + a.baseDamageAdd + a.levelDamageAdd * lv) * (1f + a.damageMultAdd);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv + a.baseAttackSpeedAdd) * (1f + a.attackSpeedMultAdd) / (1f + a.attackSpeedReductionMultAdd);
-            crit = baseCrit + levelCrit * lv + a.critAdd;
-            armor = (baseArmor + levelArmor * lv + a.armorAdd + a.levelArmorAdd * lv) * (1f + a.armorMultAdd);
+            damage = (baseDamage + a.baseDamageAdd) * (1f + a.damageMultAdd);
+            attackSpeed = (baseAttackSpeed + a.baseAttackSpeedAdd) * (1f + a.attackSpeedMultAdd) / (1f + a.attackSpeedReductionMultAdd);
+            crit = baseCrit + a.critAdd;
+            armor = (baseArmor + a.armorAdd) * (1f + a.armorMultAdd);
             var hc = healthComponent;
             if (hc && hc.alive)
             {
@@ -194,11 +173,9 @@ namespace RoR2
     public partial class HealthComponent : MonoBehaviour
     {
         public float health;
-        public bool godMode;
         CharacterBody _body;
         public CharacterBody body => _body ? _body : (_body = GetComponent<CharacterBody>());
         public float fullHealth => body ? body.maxHealth : health;
-        public float fullCombinedHealth => fullHealth;
         public float combinedHealth => health;
         public bool alive => health > 0f;
 
@@ -222,7 +199,7 @@ namespace RoR2
 
         void TakeDamageProcess(DamageInfo d)
         {
-            if (d == null || !alive || godMode) return;
+            if (d == null || !alive) return;
             var b = body;
             var type = d.damageType.damageType;
             if (b && (b.HasBuff(RoR2Content.Buffs.HiddenInvincibility)
@@ -244,9 +221,8 @@ namespace RoR2
             if ((type & DamageType.NonLethal) != 0 && health < 1f) health = Mathf.Min(1f, before);
             if (health < 0f) health = 0f;
             if (b && (type & DamageType.Stun1s) != 0) b.stunTimer = Mathf.Max(b.stunTimer, 1f);
-            if (b && d.force != Vector3.zero && !(d.canRejectForce && b.isChampion)) ApplyForce(b, d.force);
+            if (b && d.force != Vector3.zero) ApplyForce(b, d.force);
             var report = new DamageReport(d, this, amount, before);
-            GlobalEventManager.onServerDamageDealt?.Invoke(report);
             if (!alive) OnDeath(report);
         }
 
@@ -258,7 +234,6 @@ namespace RoR2
                 if (force.y > 0f && m.Motor) m.Motor.ForceUnground(0.1f);
                 m.velocity += force / Mathf.Max(1f, m.mass);
             }
-            else if (b.rigidbody && !b.rigidbody.isKinematic) b.rigidbody.velocity += force / Mathf.Max(1f, b.rigidbody.mass);
         }
 
         void OnDeath(DamageReport report)
@@ -266,15 +241,6 @@ namespace RoR2
             var death = GetComponent<CharacterDeathBehavior>();
             if (death) death.OnDeath();
             GlobalEventManager.onCharacterDeathGlobal?.Invoke(report);
-        }
-
-        public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageTypeCombo damageType = default)
-        {
-            if (!alive) return;
-            float before = combinedHealth;
-            health = 0f;
-            var d = new DamageInfo { attacker = killerOverride, inflictor = inflictorOverride, damage = before, damageType = damageType, position = transform.position };
-            OnDeath(new DamageReport(d, this, before, before));
         }
     }
 
@@ -296,7 +262,6 @@ namespace RoR2
     public static partial class GlobalEventManager
     {
         public static Action<DamageReport> onCharacterDeathGlobal;
-        public static Action<DamageReport> onServerDamageDealt;
     }
 
     public enum TeamIndex : sbyte { None = -1, Neutral = 0, Player = 1, Monster = 2, Lunar = 3, Void = 4, Count = 5 }
@@ -326,7 +291,6 @@ namespace RoR2
         public static readonly TeamMask none = default;
         public static readonly TeamMask all = new TeamMask { a = (1 << (int)TeamIndex.Count) - 1 };
         public bool HasTeam(TeamIndex t) => t >= 0 && t < TeamIndex.Count && (a & (1 << (int)t)) != 0;
-        public void AddTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a |= (byte)(1 << (int)t); }
         public void RemoveTeam(TeamIndex t) { if (t >= 0 && t < TeamIndex.Count) a &= (byte)~(1 << (int)t); }
         public static TeamMask GetEnemyTeams(TeamIndex t) { var m = all; m.RemoveTeam(t); return m; }
     }
@@ -384,7 +348,6 @@ namespace RoR2
         CharacterBody body;
 
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
-        public bool hasBody => body;
         public CharacterBody GetBody() => body ? body : null;
         public GameObject GetBodyObject() => body ? body.gameObject : null;
 
@@ -430,7 +393,6 @@ namespace RoR2
         public bool isUIFocused;
         public CharacterMaster cachedMaster;
         public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
     }
 
     public static partial class LocalUserManager

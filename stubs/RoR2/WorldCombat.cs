@@ -82,7 +82,6 @@ namespace RoR2
     public partial class HurtBox : MonoBehaviour
     {
         static readonly List<HurtBox> live = new List<HurtBox>();
-        public static IReadOnlyList<HurtBox> readOnlyHurtBoxesList => live;
 
         public HealthComponent healthComponent;
         public HurtBoxGroup hurtBoxGroup;
@@ -131,7 +130,7 @@ namespace RoR2
 
     public partial class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None }
         public partial struct Result { public int hitCount; }
 
         public GameObject attacker, inflictor;
@@ -139,7 +138,7 @@ namespace RoR2
         public Vector3 position, bonusForce;
         public float radius, baseDamage, baseForce, procCoefficient = 1f;
         public bool crit, canRejectForce = true;
-        public FalloffModel falloffModel = FalloffModel.Linear;
+        public FalloffModel falloffModel;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
         public ProcChainMask procChainMask;
@@ -160,15 +159,13 @@ namespace RoR2
             foreach (var kv in best)
             {
                 var (h, d) = kv.Value;
-                float f = radius <= 0f ? 1f : falloffModel == FalloffModel.Linear ? Mathf.Clamp01(1f - d / radius)
-                    : falloffModel == FalloffModel.SweetSpot ? (d > radius * 0.5f ? 0.25f : 1f) : 1f;
                 Vector3 away = h.transform.position - position;
                 away = away.sqrMagnitude > 1e-6f ? away.normalized : Vector3.up;
                 kv.Key.TakeDamage(new DamageInfo
                 {
-                    attacker = attacker, inflictor = inflictor, damage = baseDamage * f, crit = crit,
+                    attacker = attacker, inflictor = inflictor, damage = baseDamage, crit = crit,
                     procCoefficient = procCoefficient, position = h.transform.position,
-                    force = away * baseForce * f + bonusForce, canRejectForce = canRejectForce,
+                    force = away * baseForce + bonusForce, canRejectForce = canRejectForce,
                     damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask,
                 });
                 Hits.SpawnHitEffect(impactEffectPrefab, h.transform.position);
@@ -188,11 +185,8 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
         public ProcChainMask procChainMask;
-        public NetworkSoundEventIndex impactSound = NetworkSoundEventIndex.Invalid;
         public AttackerFiltering attackerFiltering;
         readonly List<HealthComponent> ignored = new List<HealthComponent>();
-
-        public void ResetIgnoredHealthComponents() => ignored.Clear();
 
         // The hurtbox is a world-aligned box of its scale; it overlaps the hitbox when their extents meet on each hitbox axis.
         static bool Overlaps(HitBox box, HurtBox h)
@@ -245,8 +239,6 @@ namespace RoR2
         public QueryTriggerInteraction queryTriggerInteraction;
         List<HurtBox> candidates = new List<HurtBox>();
 
-        public SphereSearch ClearCandidates() { candidates.Clear(); return this; }
-
         public SphereSearch RefreshCandidates()
         {
             candidates = HurtBox.Live().Where(h => Vector3.Distance(h.transform.position, origin) - h.BodyRadius <= radius).ToList();
@@ -265,12 +257,6 @@ namespace RoR2
             return this;
         }
 
-        public SphereSearch OrderCandidatesByDistance()
-        {
-            candidates = candidates.OrderBy(h => (h.transform.position - origin).sqrMagnitude).ToList();
-            return this;
-        }
-
         public HurtBox[] GetHurtBoxes() => candidates.Where(h => h).ToArray();
         public void GetHurtBoxes(List<HurtBox> dest) => dest.AddRange(GetHurtBoxes());
     }
@@ -279,7 +265,6 @@ namespace RoR2
     {
         public enum SortMode { None, Distance, Angle, DistanceAndAngle }
 
-        public CharacterBody viewer;
         public Vector3 searchOrigin, searchDirection;
         public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity, minAngleFilter, maxAngleFilter = 180f;
         public TeamMask teamMaskFilter = TeamMask.all;

@@ -58,13 +58,8 @@ namespace RoR2
             public bool ignoreOverlays, hideOnDeath;
         }
 
-        [Serializable]
-        public partial struct LightInfo { public Light light; public Color defaultColor; }
-
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
-        public LightInfo[] baseLightInfos = new LightInfo[0];
-        public bool autoPopulateLightInfos = true;
         public ItemDisplayRuleSet itemDisplayRuleSet;
 
         void Start() => ApplyMaterials();
@@ -78,17 +73,12 @@ namespace RoR2
 
     public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
 
-    [Flags]
-    public enum LimbFlags { None = 0, Head = 1, RightArm = 2, LeftArm = 4, RightCalf = 8, LeftCalf = 16, All = 31 }
-
     [Serializable]
     public partial struct ItemDisplayRule
     {
         public ItemDisplayRuleType ruleType;
-        public GameObject followerPrefab;
         public string childName;
         public Vector3 localPos, localAngles, localScale;
-        public LimbFlags limbMask;
     }
 
     [Serializable]
@@ -102,8 +92,6 @@ namespace RoR2
         [Serializable]
         public partial struct KeyAssetRuleGroup { public UnityEngine.Object keyAsset; public DisplayRuleGroup displayRuleGroup; }
         public KeyAssetRuleGroup[] keyAssetRuleGroups = new KeyAssetRuleGroup[0];
-
-        public void GenerateRuntimeValues() { }
 
         public DisplayRuleGroup GetItemDisplayRuleGroup(ItemIndex itemIndex)
         {
@@ -225,7 +213,6 @@ namespace RoR2
         public Color32 color = new Color32(255, 255, 255, 255);
         public GameObject rootObject;
 
-        public void SetNetworkedObjectReference(GameObject go) => rootObject = go;
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
 
@@ -245,10 +232,6 @@ namespace RoR2
 
     public partial class VFXAttributes : MonoBehaviour
     {
-        public enum VFXPriority { Low, Medium, Always }
-        public enum VFXIntensity { Low, Medium, High }
-        public VFXPriority vfxPriority;
-        public VFXIntensity vfxIntensity;
     }
 
     public partial class DestroyOnTimer : MonoBehaviour

@@ -27,10 +27,10 @@ namespace R2API
     {
         public partial class StatHookEventArgs
         {
-            public float baseHealthAdd, healthMultAdd, levelHealthAdd, baseShieldAdd, baseRegenAdd, regenMultAdd, levelRegenAdd;
-            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, baseDamageAdd, damageMultAdd, levelDamageAdd;
-            public float baseAttackSpeedAdd, attackSpeedMultAdd, attackSpeedReductionMultAdd, critAdd, critDamageMultAdd;
-            public float armorAdd, armorMultAdd, levelArmorAdd, baseJumpPowerAdd, jumpPowerMultAdd, cooldownMultAdd;
+            public float baseHealthAdd, healthMultAdd, baseRegenAdd, regenMultAdd;
+            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, baseDamageAdd, damageMultAdd;
+            public float baseAttackSpeedAdd, attackSpeedMultAdd, attackSpeedReductionMultAdd, critAdd;
+            public float armorAdd, armorMultAdd, baseJumpPowerAdd, jumpPowerMultAdd;
             public int jumpCountAdd;
         }
 
@@ -44,6 +44,5 @@ namespace R2API
     {
         internal static readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
         public static void Add(string key, string value) => tokens[key] = value;
-        public static void Add(string key, string value, string language) => tokens[key] = value;
     }
 }

@@ -116,11 +116,5 @@ namespace UnityEngine.AddressableAssets
 {
     public static partial class Addressables
     {
-        public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) => default;
-    }
-
-    public partial struct AsyncOperationHandle<T>
-    {
-        public T WaitForCompletion() => default;
     }
 }

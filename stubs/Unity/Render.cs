@@ -61,8 +61,6 @@ namespace UnityEngine
         public void SetTexture(string n, Texture v) => props[n] = v;
         public Texture GetTexture(string n) => Get<Texture>(n, null);
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         internal void Declare(string n) { if (!props.ContainsKey(n)) props[n] = 0f; }
     }
 
@@ -85,7 +83,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; px = new Color[Math.Max(0, width * height)]; }
         bool In(int x, int y) => x >= 0 && y >= 0 && x < width && y < height;
         public void SetPixel(int x, int y, Color c) { if (In(x, y)) px[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => In(x, y) ? px[y * width + x] : Color.clear;
         public void Apply() { }
     }
 
@@ -112,24 +109,15 @@ namespace UnityEngine
     public partial class Animator : Behaviour
     {
         public string[] layerNames = { "Base Layer" };
-        Dictionary<int, float> weights = new Dictionary<int, float>();
         Dictionary<string, float> floats = new Dictionary<string, float>();
-        Dictionary<string, bool> bools = new Dictionary<string, bool>();
         Dictionary<int, string> states = new Dictionary<int, string>();
         public float speed = 1f;
         public int GetLayerIndex(string n) => Array.IndexOf(layerNames, n);
-        public void SetLayerWeight(int i, float w) => weights[i] = w;
-        public float GetLayerWeight(int i) => weights.TryGetValue(i, out var w) ? w : i == 0 ? 1f : 0f;
         public void SetFloat(string n, float v) => floats[n] = v;
         public void SetFloat(string n, float v, float dampTime, float deltaTime) => floats[n] = v;
         public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetBool(string n, bool v) => bools[n] = v;
-        public bool GetBool(string n) => bools.TryGetValue(n, out var v) && v;
-        public void SetTrigger(string n) => bools[n] = true;
         public void Play(string state, int layer = -1, float normalizedTime = 0f) => states[Math.Max(0, layer)] = state;
-        public void CrossFade(string state, float fade, int layer = -1, float normalizedTime = 0f) => Play(state, layer);
         public void CrossFadeInFixedTime(string state, float fade, int layer = -1, float fixedTime = 0f) => Play(state, layer);
-        public string CurrentState(int layer) => states.TryGetValue(layer, out var s) ? s : null;
     }
 
     public partial struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color col, float time) { color = col; this.time = time; } }
