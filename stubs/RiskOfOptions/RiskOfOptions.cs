@@ -9,7 +9,6 @@ namespace RiskOfOptions
     public static partial class ModSettingsManager
     {
         public static readonly List<BaseOption> Options = new List<BaseOption>();
-        public static string ModDescription;
         public static void AddOption(BaseOption option) => Options.Add(option);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for RoR2's EntityStateMachine, SerializableEntityStateType, EntityStateCatalog, NetworkStateMachine and
+// Stand-in for RoR2's EntityStateMachine, SerializableEntityStateType, EntityStateCatalog and
 // InputBankTest (not the real game): a state runs until the machine applies the next one at its FixedUpdate/Update.
 using System;
 using EntityStates;
@@ -54,11 +54,6 @@ namespace RoR2
             => stateType != null && typeof(EntityState).IsAssignableFrom(stateType) ? (EntityState)Activator.CreateInstance(stateType) : null;
         public static EntityState InstantiateState(SerializableEntityStateType stateType) => InstantiateState(stateType.stateType);
         public static EntityState InstantiateState(ref SerializableEntityStateType stateType) => InstantiateState(stateType.stateType);
-    }
-
-    public partial class NetworkStateMachine : MonoBehaviour
-    {
-        public EntityStateMachine[] stateMachines = Array.Empty<EntityStateMachine>();
     }
 
     public partial class EntityStateMachine : MonoBehaviour

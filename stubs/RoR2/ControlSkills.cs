@@ -134,7 +134,6 @@ namespace RoR2.Skills
         public partial class BaseSkillInstanceData { }
 
         public string skillName, skillNameToken, skillDescriptionToken;
-        public string[] keywordTokens = Array.Empty<string>();
         public Sprite icon;
         public string activationStateMachineName;
         public SerializableEntityStateType activationState;

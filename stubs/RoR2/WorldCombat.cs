@@ -38,7 +38,6 @@ namespace RoR2
     }
 
     public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Poison, WeakPoint }
-    public enum NetworkSoundEventIndex { Invalid = -1 }
     public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
 
     public partial struct ProcChainMask
@@ -50,7 +49,7 @@ namespace RoR2
     {
         public GameObject attacker, inflictor;
         public float damage, procCoefficient = 1f;
-        public bool crit, rejected, canRejectForce = true;
+        public bool crit, rejected;
         public Vector3 position, force;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
@@ -165,7 +164,7 @@ namespace RoR2
                 {
                     attacker = attacker, inflictor = inflictor, damage = baseDamage, crit = crit,
                     procCoefficient = procCoefficient, position = h.transform.position,
-                    force = away * baseForce + bonusForce, canRejectForce = canRejectForce,
+                    force = away * baseForce + bonusForce,
                     damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask,
                 });
                 Hits.SpawnHitEffect(impactEffectPrefab, h.transform.position);
@@ -176,7 +175,7 @@ namespace RoR2
 
     public partial class OverlapAttack
     {
-        public GameObject attacker, inflictor, hitEffectPrefab;
+        public GameObject attacker, inflictor;
         public TeamIndex teamIndex;
         public float damage, pushAwayForce, procCoefficient = 1f, retriggerTimeout;
         public Vector3 forceVector;
@@ -225,7 +224,6 @@ namespace RoR2
                     position = h.transform.position, force = forceVector + (push.sqrMagnitude > 1e-6f ? push.normalized * pushAwayForce : Vector3.zero),
                     damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask,
                 });
-                Hits.SpawnHitEffect(hitEffectPrefab, h.transform.position);
             }
             return any;
         }

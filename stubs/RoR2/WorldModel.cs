@@ -71,7 +71,7 @@ namespace RoR2
         }
     }
 
-    public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
+    public enum ItemDisplayRuleType { ParentedPrefab }
 
     [Serializable]
     public partial struct ItemDisplayRule
@@ -211,7 +211,6 @@ namespace RoR2
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f, genericFloat;
         public Color32 color = new Color32(255, 255, 255, 255);
-        public GameObject rootObject;
 
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
