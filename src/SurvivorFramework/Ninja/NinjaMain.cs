@@ -156,11 +156,5 @@ namespace SurvivorFramework.Ninja
             posed = state != NinjaPoses.Empty;
             NinjaPoses.Play(anim, NinjaPoses.FullBody, state);
         }
-
-        public override void OnExit()
-        {
-            charging = false;
-            base.OnExit();
-        }
     }
 }
