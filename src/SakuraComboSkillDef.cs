@@ -58,8 +58,8 @@ namespace SakuraMod.Survivors.Sakura
             if (kick)
             {
                 skillSlot.stateMachine.SetInterruptState(new SakuraDashAttack(), EntityStates.InterruptPriority.Any);
-                // After a kick the ground chain is stored as step 1, whatever it held before.
-                if (data != null) data.step = 1;
+                // After a kick the ground chain restarts at step 0, whatever it held before.
+                if (data != null) data.step = 0;
             }
             if (data == null) return;
             // Storing the step and time here is what the grace checks above compare against on the

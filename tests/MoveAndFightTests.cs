@@ -61,6 +61,7 @@ namespace SakuraMod.Tests
             var game = Play.Run("wait 1", "press primary", "wait 0.1", "release primary", "wait 1", "press primary", "wait 0.1");
             Assert.Equal(1, Swing(game));
             game.Run("release primary"); game.Run("wait 2"); game.Run("press primary"); game.Run("wait 0.1");
+            Assert.Equal("SakuraCombo", game.body.State("Weapon"));
             Assert.Equal(0, Swing(game));
         }
 
@@ -69,6 +70,8 @@ namespace SakuraMod.Tests
         {
             var game = Play.Run("wait 1", "move 0 1", "press sprint", "wait 0.3", "press primary", "wait 0.1");
             Assert.Equal("SakuraDashAttack", game.body.State("Weapon"));
+            game.Run("release primary"); game.Run("release sprint"); game.Run("move 0 0"); game.Run("wait 0.5"); game.Run("press primary"); game.Run("wait 0.1");
+            Assert.Equal(0, Swing(game));
         }
 
         [Fact]

@@ -10,11 +10,12 @@ namespace SakuraMod.Survivors.Sakura.Components
 
         /// <summary>
         /// The material is built once and cached. If FxDotMaterial is missing, this returns null
-        /// and the texture is drawn again on the next call.
+        /// before drawing anything.
         /// </summary>
         private static Material Mat()
         {
             if (mat) return mat;
+            if (!SakuraSurvivor.FxDotMaterial) return null;
             //a slim petal on alpha, drawn at runtime
             var tex = new Texture2D(32, 32, TextureFormat.RGBA32, false)
             {
@@ -41,7 +42,6 @@ namespace SakuraMod.Survivors.Sakura.Components
                     tex.SetPixel(x, y, c);
                 }
             tex.Apply();
-            if (!SakuraSurvivor.FxDotMaterial) return null;
             mat = new Material(SakuraSurvivor.FxDotMaterial) { mainTexture = tex, mainTextureScale = Vector2.one, mainTextureOffset = Vector2.zero };
             if (mat.HasProperty("_TintColor")) mat.SetColor("_TintColor", Color.white);
             if (mat.HasProperty("_Color")) mat.SetColor("_Color", Color.white);
@@ -50,14 +50,14 @@ namespace SakuraMod.Survivors.Sakura.Components
 
         private static ParticleSystem Make(string name, Transform parent, Vector3 pos)
         {
+            var m = Mat();
+            // Trail and Burst catch this and log a warning.
+            if (!m) throw new Exception("no FX material for petals");
             var go = new GameObject(name);
             // A parented system sits at the parent's origin, and an unparented one at pos in world
             // space.
             if (parent) go.transform.SetParent(parent, false);
             else go.transform.position = pos;
-            var m = Mat();
-            // Trail and Burst catch this and log a warning.
-            if (!m) throw new Exception("no FX material for petals");
             var ps = go.AddComponent<ParticleSystem>();
             // The new system is stopped and cleared so the settings below are in place before
             // anything is emitted.
