@@ -117,7 +117,7 @@ namespace SakuraMod.Survivors.Sakura.Components
             if (body && body.characterMotor)
             {
                 // Set, not added, so the launch replaces whatever velocity the body had.
-                ((KinematicCharacterController.BaseCharacterController)body.characterMotor).Motor.ForceUnground(0.1f);
+                body.characterMotor.Motor.ForceUnground(0.1f);
                 body.characterMotor.velocity = vel;
             }
             else if (body && body.rigidbody)
@@ -156,7 +156,7 @@ namespace SakuraMod.Survivors.Sakura.Components
                 hit.Add(hc);
                 // Hits push along the current motion. Bodies without a motor use the launch
                 // velocity.
-                Vector3 f = ((body.characterMotor ? body.characterMotor.velocity : vel)).normalized;
+                Vector3 f = (body.characterMotor ? body.characterMotor.velocity : vel).normalized;
                 // Each enemy is hit at most once per flight, never crits, and procs at half
                 // strength.
                 hc.TakeDamage(new DamageInfo

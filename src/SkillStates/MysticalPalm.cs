@@ -160,7 +160,7 @@ namespace SakuraMod.Survivors.Sakura.SkillStates
             SakuraMysticalPalm.HoldCooldown(this);
 
             // At or below 0.5 chakra the channel counts as empty and ends.
-            bool starved = (bool)pool && pool.current <= 0.5f;
+            bool starved = pool && pool.current <= 0.5f;
             if (pool && !starved) pool.pendingRateThisTick -= chakraPerSecond;
 
             if (!SakuraSkillUtil.KeyDown(this, SkillSlot.Special) || starved || fixedAge >= maxTime)

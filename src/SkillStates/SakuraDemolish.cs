@@ -203,8 +203,7 @@ namespace SakuraMod.Survivors.Sakura.SkillStates
             // The body is moved by the core's offset, not placed at the point, so the core lands
             // there whatever the body's height.
             Vector3 delta = core - from;
-            ((KinematicCharacterController.BaseCharacterController)motor).Motor.SetPosition(
-                body.transform.position + delta, true);
+            motor.Motor.SetPosition(body.transform.position + delta, true);
             // Any leftover speed is cleared so she doesn't carry momentum from before the blink.
             motor.velocity = Vector3.zero;
             SurvivorFramework.Ninja.NinjaSpeedLines.Spawn(
@@ -249,8 +248,7 @@ namespace SakuraMod.Survivors.Sakura.SkillStates
         {
             if (!h || !h.healthComponent || !h.healthComponent.body)
                 return h ? h.transform.position : Vector3.zero;
-            CharacterBody b = h.healthComponent.body;
-            return b.corePosition;
+            return h.healthComponent.body.corePosition;
         }
     }
 

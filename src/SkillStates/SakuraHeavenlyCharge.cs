@@ -50,7 +50,7 @@ namespace SakuraMod.Survivors.Sakura.SkillStates
             bool full = fixedAge >= maxCharge;
             // Running dry before full charge forces an early release with the charge built so far.
             // Once full, drain stops and the hold lasts until the key is let go.
-            bool starved = !full && (bool)pool && pool.current <= 0.5f;
+            bool starved = !full && pool && pool.current <= 0.5f;
             if (pool && !starved && !full) pool.pendingRateThisTick -= chakraPerSecond;
 
             if (!SakuraSkillUtil.KeyDown(this, SkillSlot.Secondary) || starved)

@@ -88,7 +88,7 @@ namespace SurvivorFramework.Defense
             var motor = GetComponent<CharacterMotor>();
             if (motor)
             {
-                ((KinematicCharacterController.BaseCharacterController)motor).Motor.SetPosition(to, true);
+                motor.Motor.SetPosition(to, true);
                 motor.velocity = Vector3.zero;
             }
             else transform.position = to;
