@@ -475,7 +475,7 @@ namespace SakuraMod.Survivors.Sakura {
         private void AddTechniqueSkill() {
             // A separate family gives the technique its own slot and timer, apart from the four
             // standard slots.
-            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "SealTechnique", true);
+            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, Components.SakuraSealTechnique.SkillName, true);
             // This def is added to no family. It is reached only through SakuraSealTechnique.Def.
             var powerDef = Skills.CreateSkillDef(new SkillDefInfo {
                 skillName = "SakuraSealFist",
@@ -528,7 +528,7 @@ namespace SakuraMod.Survivors.Sakura {
         // Separate cooldown on its own key.
         private void AddKatsuyuSkill() {
             // Its own family keeps the summon cooldown apart from the other Weapon2 skills.
-            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, "KatsuyuSummon", true);
+            var generic = Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, Components.SakuraKatsuyu.SkillName, true);
             var def = Skills.CreateSkillDef(new SkillDefInfo {
                 skillName = "SakuraKatsuyu",
                 skillNameToken = SAKURA_PREFIX + "KATSUYU_NAME",

@@ -25,7 +25,7 @@ namespace SakuraMod.Survivors.Sakura
 
             // Changing prefix renames every token below, and anything looking up the old names
             // finds no text.
-            string prefix = "BRILEREL_SAKURA_";
+            string prefix = SakuraSurvivor.SAKURA_PREFIX;
 
             Language.Add(prefix + "NAME", "Sakura Haruno");
             Language.Add(prefix + "SUBTITLE", "Cherry Blossom Catastrophe");
