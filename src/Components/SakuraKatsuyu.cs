@@ -15,7 +15,7 @@ using UnityEngine.Networking;
 namespace SakuraMod.Survivors.Sakura.Components
 {
     /// <summary>
-    /// The summon skill (Z). A big slug appears to the side of the player, splits into copies that fly to
+    /// The summon skill (the Katsuyu key). A big slug appears to the side of the player, splits into copies that fly to
     /// the nearby allies, and KatsuyuBuff goes to the team.
     /// </summary>
     public class SakuraKatsuyu : MonoBehaviour
@@ -122,7 +122,7 @@ namespace SakuraMod.Survivors.Sakura.Components
         }
 
         /// <summary>
-        /// Z is only read while this body is the local user's, the UI has no focus and the game is not paused.
+        /// The Katsuyu key is only read while this body is the local user's, the UI has no focus and the game is not paused.
         /// </summary>
         bool KeyDown()
         {
@@ -279,10 +279,10 @@ namespace SakuraMod.Survivors.Sakura.Components
             {
                 var cm = model ? model.GetComponent<CharacterModel>() : null;
                 var set = cm ? cm.itemDisplayRuleSet : null;
-                var cheque = RoR2Content.Items.ChainLightning;
-                if (set && cheque && cl)
+                var chainLightning = RoR2Content.Items.ChainLightning;
+                if (set && chainLightning && cl)
                 {
-                    var group = set.GetItemDisplayRuleGroup(cheque.itemIndex);
+                    var group = set.GetItemDisplayRuleGroup(chainLightning.itemIndex);
                     if (group.rules != null)
                         foreach (var rule in group.rules)
                         {
@@ -433,7 +433,7 @@ namespace SakuraMod.Survivors.Sakura.Components
                 KatsuyuVisual.Fit(go, 0.6f);
                 flyers.Add((go, start, b));
                 // At most sixteen copies.
-                if (flyers.Count >= 16) break; // at most sixteen copies
+                if (flyers.Count >= 16) break;
             }
         }
 

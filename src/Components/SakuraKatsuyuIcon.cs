@@ -78,8 +78,8 @@ namespace SakuraMod.Survivors.Sakura.Components
         // the bar, and where its placed icon is published.
         protected virtual GenericSkill GetSkill(GameObject body)
         {
-            var skat = body.GetComponent<SakuraKatsuyu>();
-            return skat ? skat.Skill : null;
+            var katsuyu = body.GetComponent<SakuraKatsuyu>();
+            return katsuyu ? katsuyu.Skill : null;
         }
         protected virtual string KeyText() => SakuraConfig.KatsuyuKey.Value.MainKey.ToString();
         protected virtual float Steps => 2f;
@@ -98,8 +98,8 @@ namespace SakuraMod.Survivors.Sakura.Components
         {
             if (!hud) return;
             var body = hud.targetBodyObject;
-            var skat = body ? GetSkill(body) : null;
-            bool ready = skat;
+            var skill = body ? GetSkill(body) : null;
+            bool ready = skill;
             if (ready && !icon) Build();
             if (!icon) return;
 
@@ -108,7 +108,7 @@ namespace SakuraMod.Survivors.Sakura.Components
 
             if (skillIcon)
             {
-                skillIcon.targetSkill = skat;
+                skillIcon.targetSkill = skill;
                 skillIcon.targetSkillSlot = SkillSlot.None;
                 skillIcon.playerCharacterMasterController =
                     hud.skillIcons[3] ? hud.skillIcons[3].playerCharacterMasterController : null;

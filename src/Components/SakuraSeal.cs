@@ -198,8 +198,8 @@ namespace SakuraMod.Survivors.Sakura.Components
             // meshes stay hidden.
             foreach (string code in SakuraSurvivor.SkinCodes)
             {
-                var body = cl.FindChild($"SakBody{code}_body");
-                bool skinOn = body && body.gameObject.activeSelf;
+                var bodyMesh = cl.FindChild($"SakBody{code}_body");
+                bool skinOn = bodyMesh && bodyMesh.gameObject.activeSelf;
                 //the two byakugou meshes, body and face
                 foreach (string n in new[] { $"SakSeal{code}_body_byakugou", $"SakSeal{code}_kao_byakugou" })
                 {

@@ -229,16 +229,16 @@ namespace SakuraMod.Survivors.Sakura.SkillStates
             fwd.Normalize();
 
             // Line count runs 4 at charge 0, 6 at 0.5 and 8 at 1. Cracks per line run 3 to 5.
-            int walk = Mathf.RoundToInt(Mathf.Lerp(crackLinesMin, crackLinesMax, charge));
-            int kept = crackCount + Mathf.RoundToInt(charge * 2f);
+            int lines = Mathf.RoundToInt(Mathf.Lerp(crackLinesMin, crackLinesMax, charge));
+            int cracks = crackCount + Mathf.RoundToInt(charge * 2f);
 
-            for (int i = 0; i < walk; i++)
+            for (int i = 0; i < lines; i++)
             {
                 // Lines are spaced evenly and the first one points forward. For example, 6 lines
                 // sit 60 degrees apart.
-                Vector3 outward = Quaternion.AngleAxis(360f * i / walk, Vector3.up) * fwd;
+                Vector3 outward = Quaternion.AngleAxis(360f * i / lines, Vector3.up) * fwd;
 
-                for (int k = 1; k <= kept; k++)
+                for (int k = 1; k <= cracks; k++)
                 {
                     // Cracks begin just inside the main blast, at 0.6 of its radius, then step out
                     // 3 m each. At full charge: 13.8 m, 16.8 m and so on up to 25.8 m.
